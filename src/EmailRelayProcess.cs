@@ -179,6 +179,9 @@ namespace DalteTec.Configurator
             ertArgs.Append(":");
             ertArgs.Append(Settings.Default.ServerPort);
             ertArgs.Append(" ");
+            // The spool folder is made first, as that also makes the folder the auth file goes in.
+            if (updateFilesystem)
+                Directory.CreateDirectory(sSpoolPath);
             if (Settings.Default.UseAuth)
             {
                 // The credentials file is rewritten in full on each start, as one line "LOGIN
@@ -220,8 +223,6 @@ namespace DalteTec.Configurator
             ertArgs.Append("--port ");
             ertArgs.Append(Settings.Default.ListenPort);
             ertArgs.Append(" ");
-            if (updateFilesystem)
-                Directory.CreateDirectory(sSpoolPath);
             ertArgs.Append("--spool-dir \"");
             ertArgs.Append(sSpoolPath);
             ertArgs.Append("\" ");
