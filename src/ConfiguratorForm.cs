@@ -17,7 +17,7 @@ namespace DalteTec.Configurator
         public ConfiguratorForm()
         {
             Text = "Configurator";
-            // Wide enough for the whole command line.
+            // Wide enough to read most of the command line.
             Width = 900;
             Height = 420;
 
