@@ -98,6 +98,8 @@ namespace DalteTec.Configurator
                     {
                         Trace.TraceError("Had to kill unresponsive EmailRelay server");
                         ert.Kill();
+                        // Kill returns at once; wait until the port is free for the new relay.
+                        ert.WaitForExit();
                     }
                 }
         }
@@ -132,11 +134,22 @@ namespace DalteTec.Configurator
         {
             // Only a process whose executable is the emailrelay.exe beside this assembly counts,
             // so another relay of the same name elsewhere is never stopped. The first match is
-            // returned and the other Process objects are not disposed.
+            // returned and the ones looked at before it are disposed.
             foreach (Process p in Process.GetProcessesByName(sEmailRelayProcessName))
-                if (string.Equals(p.MainModule.FileName, sEmailRelayPath,
-                    StringComparison.InvariantCultureIgnoreCase))
-                    return p;
+            {
+                try
+                {
+                    if (string.Equals(p.MainModule.FileName, sEmailRelayPath,
+                        StringComparison.InvariantCultureIgnoreCase))
+                        return p;
+                }
+                catch (Exception)
+                {
+                    // Its module can't be read when it runs under another user or with higher
+                    // rights, or has just exited; it is not ours to report, so it is skipped.
+                }
+                p.Dispose();
+            }
 
             return null;
         }
