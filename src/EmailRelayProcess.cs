@@ -155,7 +155,7 @@ namespace DalteTec.Configurator
         }
 
         /// <summary>
-        /// Determines whether the parsing settings make sense
+        /// Determines whether the settings make sense
         /// </summary>
         private static bool ValidateSettings()
         {
@@ -220,17 +220,17 @@ namespace DalteTec.Configurator
             else if (updateFilesystem)
             {
                 // Cleanup
-                FileInfo autfile = new FileInfo(sAuthFilePath);
+                FileInfo authFile = new FileInfo(sAuthFilePath);
                 // Any earlier credentials file is removed when login is off; a failure to delete
                 // is only traced, so the relay still starts.
-                if (autfile.Exists)
+                if (authFile.Exists)
                     try
                     {
-                        autfile.Delete();
+                        authFile.Delete();
                     }
                     catch (Exception)
                     {
-                        Trace.TraceError("Could not delete file: " + autfile.FullName);
+                        Trace.TraceError("Could not delete file: " + authFile.FullName);
                     }
             }
             ertArgs.Append("--port ");
